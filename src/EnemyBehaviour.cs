@@ -446,7 +446,7 @@ public class EnemyBehaviour : MonoBehaviour {
 
 	public bool Dead 
 	{
-    	set { dead = value; }
+    	set { dead = value; isDead = value; }
 	}
 
 	public bool TouchedScreen 
