@@ -314,10 +314,14 @@ public class EnemyBehaviour : MonoBehaviour {
 	#region messages
 
 	/// <summary>
-	/// Clears motion before disabling so a reused enemy does not carry old velocity.
+	/// Clears motion and any hit reaction before disabling so a reused enemy does not carry them.
 	/// </summary>
 	void OnMyBecameInvisible()
 	{
+		playerHitBack = false;
+		returnToNormal = false;
+		timeForStop = 0f;
+		timeForNormalize = 0f;
 		GetComponent<Rigidbody>().velocity = Vector3.zero;
 		GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
 		gameObject.SetActive(false);

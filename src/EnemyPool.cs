@@ -19,6 +19,7 @@ public class EnemyPool : MonoBehaviour {
 	public float HitPoints = 5.0f;
 
 	private RigidbodyConstraints originalConstraints;
+	private float originalSpeed;
 	private int lastUsedEnemy;
 	
 	public int FireBullets = 6;
@@ -44,6 +45,7 @@ public class EnemyPool : MonoBehaviour {
 		// prefabs are expected to share them.
 		var rb = Enemies[0].GetComponent<Rigidbody>();
 		originalConstraints = rb.constraints;
+		originalSpeed = EnemiesActualSpeed;
 
 		NotificationCenter.defaultCenter.addListener(OnPlaceEnemy, NotificationType.OnSpawnEnemy);
 		NotificationCenter.defaultCenter.addListener(OnSpeedUp, NotificationType.OnSpeedUp);
@@ -155,7 +157,7 @@ public class EnemyPool : MonoBehaviour {
 		
 		var enemy = Enemies[enemyIndex].GetComponent<EnemyBehaviour>();
 		
-		// New enemies start at the pool's running speed, which tracks every speed-up so far.
+		// New enemies start at the pool's running speed, which tracks every speed-up of this run.
 		enemy.Speed = EnemiesActualSpeed;
 		enemy.EditableSpeed = EnemiesActualSpeed;
 		enemy.TouchedScreen = ActualTouchScreen;
@@ -179,6 +181,7 @@ public class EnemyPool : MonoBehaviour {
 	void OnPressedPlayAgain(Notification note)
 	{
 		var gameLogicTransform = GameObject.Find("GameLogic").transform;
+		EnemiesActualSpeed = originalSpeed;
 		
 		for(int i = 0; i < Enemies.Length; ++i)
 		{

@@ -284,17 +284,18 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void PlayAgainRebuildsTheEnemiesInactiveUnderGameLogic()
+	public void PlayAgainRebuildsTheEnemiesInactiveUnderGameLogicAtTheStartSpeed()
 	{
 		StartGamePlay();
 		var old = Spawn();
+		center.postNotification(new FloatNotification(NotificationType.OnSpeedUp, 5));
 		center.postNotification(new Notification(NotificationType.OnPressedPlayAgain));
 
 		Assert.False(old);
 		var fresh = GameObject.Find("GameLogic").transform.GetComponentsInChildren<EnemyBehaviour>(true);
 		Assert.Equal(5, fresh.Length);
 		Assert.All(fresh, enemy => Assert.False(enemy.gameObject.activeSelf));
-		Assert.NotNull(Spawn());
+		Assert.Equal(10, Spawn().Speed);
 	}
 
 	[Fact]
