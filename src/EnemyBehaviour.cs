@@ -77,7 +77,7 @@ public class EnemyBehaviour : MonoBehaviour {
 	private float rateOfFire = 0.8f;
 	private int bullets;
 	
-	private BulletNotification bulletMessageBullets;
+	private BulletNotification bulletMessage;
 	
 	private bool isDead = false;
 	private Vector3Notification destroyMessage;
@@ -100,7 +100,7 @@ public class EnemyBehaviour : MonoBehaviour {
 		CanIncrementSpeed = false;
 		// One notification instance is reused for every volley; only its points and speed are
 		// changed before each post.
-		bulletMessageBullets = new BulletNotification(NotificationType.OnSpawnBullets, "Enemy", FinalSpeed, BulletDamage, LeftGun.position, RightGun.position);
+		bulletMessage = new BulletNotification(NotificationType.OnSpawnBullets, "Enemy", FinalSpeed, BulletDamage, LeftGun.position, RightGun.position);
 		destroyMessage = new Vector3Notification(NotificationType.OnEnemyDestroyed, transform.position);
 	}
 	
@@ -183,12 +183,10 @@ public class EnemyBehaviour : MonoBehaviour {
 						}
 					}
 
-					{
-						if (touchedScreen){
-							FinalSpeed = EditableTouchSpeed;
-						}else{
-							FinalSpeed = EditableSpeed;
-						}
+					if (touchedScreen){
+						FinalSpeed = EditableTouchSpeed;
+					}else{
+						FinalSpeed = EditableSpeed;
 					}
 				}
 				else if (!returnToNormal)
@@ -260,12 +258,12 @@ public class EnemyBehaviour : MonoBehaviour {
 						{
 							CanShoot = false;
 							
-							bulletMessageBullets.firstPoint = LeftGun.position;
-							bulletMessageBullets.secondPoint = RightGun.position;
+							bulletMessage.firstPoint = LeftGun.position;
+							bulletMessage.secondPoint = RightGun.position;
 							// Bullets travel 1.5 times the enemy's forward speed; velocity.z is
 							// negative, hence the sign flip.
-							bulletMessageBullets.speed = -GetComponent<Rigidbody>().velocity.z * 1.5f;
-							NotificationCenter.defaultCenter.postNotification(bulletMessageBullets);
+							bulletMessage.speed = -GetComponent<Rigidbody>().velocity.z * 1.5f;
+							NotificationCenter.defaultCenter.postNotification(bulletMessage);
 							
 							// Each volley spends two bullets, one per gun; with 6 bullets the
 							// enemy fires three volleys.
@@ -344,7 +342,7 @@ public class EnemyBehaviour : MonoBehaviour {
 			GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
 			GetComponent<Rigidbody>().isKinematic = false;
 			GetComponent<Rigidbody>().useGravity = true;
-			GetComponent<Rigidbody>().velocity = new Vector3(0,0,0);
+			GetComponent<Rigidbody>().velocity = Vector3.zero;
 			// The impulse is applied off-centre sideways to add spin; its z range depends on the
 			// current forward direction.
 			GetComponent<Rigidbody>().AddForceAtPosition(new Vector3(Random.Range(-5f,10f),Random.Range(8f,15f),Random.Range(enemyDir.z*2f,-enemyDir.z)), new Vector3(Random.Range(-20,20),0,0), ForceMode.Impulse);
