@@ -173,7 +173,7 @@ public class EnemyPool : MonoBehaviour {
 
 		if(enemy.EnemyAnimationComponent != null)
 		{
-			enemy.EnemyAnimationComponent.GetComponent<Animation>().CrossFade(enemy.RunAnimationName, 0.1f);
+			enemy.EnemyAnimationComponent.CrossFade(enemy.RunAnimationName, 0.1f);
 			enemy.EnemyAnimationComponent[enemy.RunAnimationName].speed = enemy.RunAnimationSpeed;
 		}
 	}
