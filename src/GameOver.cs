@@ -16,8 +16,8 @@ public class GameOver : MonoBehaviour {
 	{
 		if (UICamera.currentTouch != null && UICamera.currentTouch.current != null)
 		{
-			string temp = UICamera.currentTouch.current.name;
-			if (temp == "PlayAgain")
+			string buttonName = UICamera.currentTouch.current.name;
+			if (buttonName == "PlayAgain")
 			{
 				// On mobile a continue needs a rewarded video; with none available a false result
 				// is posted instead.
@@ -43,7 +43,7 @@ public class GameOver : MonoBehaviour {
 					NotificationCenter.defaultCenter.postNotification(message);
 				}
 			}
-			else if (temp == "ReturnToMenu")
+			else if (buttonName == "ReturnToMenu")
 			{
 				message.type = NotificationType.OnPressedReturnToMenu;
 				NotificationCenter.defaultCenter.postNotification(message);
